@@ -65,7 +65,7 @@ namespace com.lanritro.nirvana.nAdminAPI
 		{
 			return authorised;
 		}
-		/// <summary>Sends one line and returns the realm's answer; an error answer throws with its message.</summary>
+		/// <summary>Sends one line (none when null) and returns the realm's next answer; an error answer throws with its message.</summary>
 		internal string request(string p_line)
 		{
 			if (p_line != null)
@@ -87,7 +87,6 @@ namespace com.lanritro.nirvana.nAdminAPI
 		public void waitForEntireNameSpace()
 		{
 			Dictionary<string, nContainer> containers = new Dictionary<string, nContainer> { { "", this } };
-			nodes.Clear();
 			for (string line = request("list"); line != "."; line = request(null))
 			{
 				string[] parts = line.Split(' ', 2);
