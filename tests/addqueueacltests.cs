@@ -60,10 +60,10 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 		{
 			Process process = realm("*", out string rname);
 			(int code, string output) = tool(rname, "alice", "box1", "/eu/orders", "push", "pop");
-			Assert.Contains("Added ACL for orders in realm europe\n", output);
-			(code, output) = tool(rname, "alice", "box1", "/remote/jobs", "peek");
-			Assert.Contains("Added ACL for jobs in realm remote\n", output);
+			(int nestedCode, string nestedOutput) = tool(rname, "alice", "box1", "/remote/jobs", "peek");
 			Assert.Equal(new[] { "ACL queue /eu/orders alice@box1" + rights + " peek=False push=True purge=False pop=True", "ACL queue /remote/jobs alice@box1" + rights + " peek=True push=False purge=False pop=False" }, entries(process));
+			Assert.Contains("Added ACL for orders in realm europe\n", output);
+			Assert.Contains("Added ACL for jobs in realm remote\n", nestedOutput);
 		}
 		[Fact]
 		public void fewerThanFourArgumentsPrintUsage()
@@ -77,17 +77,17 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 		{
 			Process process = realm("bob@elsewhere", out string rname);
 			(int code, string output) = tool(rname, "alice", "box1", "/eu/orders", "push");
-			Assert.Contains("User not authorised on this node " + rname, output);
 			Assert.Empty(entries(process));
+			Assert.Contains("User not authorised on this node " + rname, output);
 		}
 		[Fact]
 		public void errorsArePrintedAndExitZero()
 		{
 			Process process = realm("*", out string rname);
 			(int code, string output) = tool(rname, "", "box1", "/eu/orders", "push");
+			Assert.Empty(entries(process));
 			Assert.Equal(0, code);
 			Assert.Contains("An ACL entry needs a user name and a host\n", output);
-			Assert.Empty(entries(process));
 			(code, output) = tool("tcp://localhost:" + freePort(), "alice", "box1", "/eu/orders");
 			Assert.Equal(0, code);
 			Assert.Contains("refused", output);
