@@ -59,8 +59,8 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 		public void grantsNamedRightsToMatchingQueueOnly()
 		{
 			Process process = realm("*", out string rname);
-			(int code, string output) = tool(rname, "alice", "box1", "/eu/orders", "push", "pop");
-			(int nestedCode, string nestedOutput) = tool(rname, "alice", "box1", "/remote/jobs", "peek");
+			string output = tool(rname, "alice", "box1", "/eu/orders", "push", "pop").Item2;
+			string nestedOutput = tool(rname, "alice", "box1", "/remote/jobs", "peek").Item2;
 			Assert.Equal(new[] { "ACL queue /eu/orders alice@box1" + rights + " peek=False push=True purge=False pop=True", "ACL queue /remote/jobs alice@box1" + rights + " peek=True push=False purge=False pop=False" }, entries(process));
 			Assert.Contains("Added ACL for orders in realm europe\n", output);
 			Assert.Contains("Added ACL for jobs in realm remote\n", nestedOutput);
@@ -76,7 +76,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 		public void subjectNotAllowedIsRefused()
 		{
 			Process process = realm("bob@elsewhere", out string rname);
-			(int code, string output) = tool(rname, "alice", "box1", "/eu/orders", "push");
+			string output = tool(rname, "alice", "box1", "/eu/orders", "push").Item2;
 			Assert.Empty(entries(process));
 			Assert.Contains("User not authorised on this node " + rname, output);
 		}
