@@ -225,10 +225,10 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				Usage();
 				Environment.Exit(1);
 			}
-			// The scan covers every argument, the four required ones too, so a user, host, realm
-			// or queue named like a keyword (e.g. "pop") also grants that right. Unknown words are
+			// The scan covers only the arguments after the four required ones, so a user, host,
+			// realm or queue named like a keyword (e.g. "pop") grants nothing. Unknown words are
 			// ignored without error, and repeats are harmless.
-			for (int i = 0; i < args.Length; i++)
+			for (int i = 4; i < args.Length; i++)
 			{
 				if (args[i].Equals("list_acl"))
 				{

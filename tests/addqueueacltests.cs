@@ -61,7 +61,8 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 			Process process = realm("*", out string rname);
 			string output = tool(rname, "alice", "box1", "/eu/orders", "push", "pop").Item2;
 			string nestedOutput = tool(rname, "alice", "box1", "/remote/jobs", "peek").Item2;
-			Assert.Equal(new[] { "ACL queue /eu/orders alice@box1" + rights + " peek=False push=True purge=False pop=True", "ACL queue /remote/jobs alice@box1" + rights + " peek=True push=False purge=False pop=False" }, entries(process));
+			tool(rname, "pop", "box1", "/stock", "push");
+			Assert.Equal(new[] { "ACL queue /eu/orders alice@box1" + rights + " peek=False push=True purge=False pop=True", "ACL queue /remote/jobs alice@box1" + rights + " peek=True push=False purge=False pop=False", "ACL queue /stock pop@box1" + rights + " peek=False push=True purge=False pop=False" }, entries(process));
 			Assert.Contains("Added ACL for orders in realm europe\n", output);
 			Assert.Contains("Added ACL for jobs in realm remote\n", nestedOutput);
 		}
