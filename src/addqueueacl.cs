@@ -24,8 +24,8 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 		private string queueName;
 		private nRealmNode node;
 		/// <summary>
-		/// All work runs inside the constructor: parse, connect, wait, print, search and close. Any
-		/// exception is reduced to its message, so the process still exits with code 0.
+		/// All work runs inside the constructor: parse, connect, wait, print, search and close. An
+		/// exception that reaches it is printed as its message and the process exits with code 1.
 		/// </summary>
 		public addqueueacl(string[] args)
 		{
@@ -55,6 +55,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 			catch (Exception e)
 			{
 				Console.WriteLine(e.Message);
+				Environment.Exit(1);
 			}
 		}
 		public virtual void setQueue(nRealmNode p_node, nLeafNode p_leaf)

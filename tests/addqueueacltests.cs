@@ -82,7 +82,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 			Assert.Contains("User not authorised on this node " + rname, output);
 		}
 		[Fact]
-		public void errorsArePrintedAndExitZero()
+		public void errorsArePrintedWithTheirExitCodes()
 		{
 			Process process = realm("*", out string rname);
 			(int code, string output) = tool(rname, "", "box1", "/eu/orders", "push");
@@ -90,7 +90,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 			Assert.Equal(0, code);
 			Assert.Contains("An ACL entry needs a user name and a host\n", output);
 			(code, output) = tool("tcp://localhost:" + freePort(), "alice", "box1", "/eu/orders");
-			Assert.Equal(0, code);
+			Assert.Equal(1, code);
 			Assert.Contains("refused", output);
 		}
 	}
