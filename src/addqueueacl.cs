@@ -77,14 +77,14 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				Console.WriteLine(e.Message);
 			}
 		}
-		private void searchNodes(nRealmNode p_node, IEnumerator enum1)
+		private void searchNodes(nRealmNode p_node, IEnumerator p_nodes)
 		{
-			while (enum1.MoveNext())
+			while (p_nodes.MoveNext())
 			{
-				object node1 = enum1.Current;
-				if (node1 is nLeafNode)
+				object child = p_nodes.Current;
+				if (child is nLeafNode)
 				{
-					nLeafNode leaf = (nLeafNode)node1;
+					nLeafNode leaf = (nLeafNode)child;
 					string currentQueue = leaf.getAbsolutePath();
 					Console.WriteLine("Found queue " + currentQueue);
 					// Only queues whose full path equals the fourth argument exactly are changed;
@@ -97,17 +97,17 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				}
 				else
 				{
-					if (node1 is nRealmNode)
+					if (child is nRealmNode)
 					{
 						// A nested realm is searched with itself as the owning realm, so its
 						// queues report that realm's name. Containers keep the current realm.
-						searchNode((nRealmNode)node1);
+						searchNode((nRealmNode)child);
 					}
 					else
 					{
-						if (node1 is nContainer)
+						if (child is nContainer)
 						{
-							nContainer container = (nContainer)node1;
+							nContainer container = (nContainer)child;
 							// The owning realm is passed through unchanged, so queues inside
 							// containers are reported under the realm that holds them.
 							searchNodes(p_node, container.getNodes());
