@@ -65,7 +65,7 @@ namespace com.lanritro.nirvana.stubs
 							else if (parts[0] == "acl" && parts.Length == 12 && acls.ContainsKey(parts[1]))
 							{
 								string entry = parts[1] + " " + parts[2] + "@" + parts[3];
-								for (int i = 0; i < 8; i++)
+								for (int i = 0; i < rightNames.Length; i++)
 								{
 									entry += " " + rightNames[i] + "=" + parts[4 + i];
 								}
